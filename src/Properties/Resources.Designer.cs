@@ -1,0 +1,27 @@
+namespace MS.Properties {
+    
+    
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    resourceMan = new global::System.Resources.ResourceManager("MS.Properties.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+        
+        internal static System.Drawing.Bitmap 对话框标题栏 {
+            get {
+                object obj = ResourceManager.GetObject("对话框标题栏");
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+    }
+}
