@@ -71,7 +71,7 @@ namespace MS {
 
         private static bool IsInsideFolder(string basePath, string filename) {
             try {
-                string root = Path.GetFullPath(basePath).TrimEnd('\\', '/') + @"\";
+                string root = Path.GetFullPath(basePath).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(basePath + @"\" + filename);
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
