@@ -188,7 +188,9 @@ namespace MS
         {
             if (win != null)
             {
-                win.ShowInTaskbar = show;
+                // Set on the window's own thread: the change rebuilds the window's handle.
+                ProgressWin form = win;
+                Utilities.OnControlThread(form, delegate { form.ShowInTaskbar = show; });
             }
         }
 

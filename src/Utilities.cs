@@ -10,7 +10,7 @@ using System.Windows.Forms;
 namespace MS {
     public static class Utilities {
         // Runs the action on the control's own thread, through Invoke when another thread calls.
-        private static void OnControlThread(Control control, Action action) {
+        internal static void OnControlThread(Control control, Action action) {
             if (control.InvokeRequired)
                 control.Invoke(action);
             else
