@@ -35,8 +35,7 @@ namespace MS {
         }
 
         private static void InvokeSetValue(ProgressBar progressbar, int value) {
-            if (progressbar != null)
-                OnControlThread(progressbar, delegate { progressbar.Value = value; });
+            OnControlThread(progressbar, delegate { progressbar.Value = value; });
         }
 
         // This program's own folder under the user's application data.
@@ -97,10 +96,8 @@ namespace MS {
                             received += n;
                             if (total > 0)
                                 InvokeSetValue(progressbar, (int)(received * 100 / total));
-                            if (lbSpeed != null) {
-                                double seconds = Math.Max(watch.Elapsed.TotalSeconds, 0.001);
-                                InvokeSetText(lbSpeed, (received / 1024.0 / seconds).ToString("0.0") + " KB/s");
-                            }
+                            double seconds = Math.Max(watch.Elapsed.TotalSeconds, 0.001);
+                            InvokeSetText(lbSpeed, (received / 1024.0 / seconds).ToString("0.0") + " KB/s");
                         }
                     }
                 }

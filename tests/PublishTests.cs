@@ -89,9 +89,9 @@ namespace Publish.Tests {
                 Directory.Delete(VersionFolder, true);
         }
 
-        private static PublishTableURL Fetch(string folder, string serverFolder) {
+        private PublishTableURL Fetch(string folder, string serverFolder) {
             PublishTableURL table = new PublishTableURL(Url + folder + "/publish.key", serverFolder);
-            Assert.True(table.Download(null, null));
+            Assert.True(table.Download(bar, lbSpeed));
             table.LoadPublishTable();
             return table;
         }
