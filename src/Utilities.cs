@@ -43,7 +43,7 @@ namespace MS {
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Application.ProductName);
         }
 
-        // The MD5 of a file's bytes, or "" when the file cannot be read.
+        // The MD5 of a file's bytes, or "" when there is no such file.
         public static string GetFileHash(string filename) {
             if (!File.Exists(filename))
                 return "";
