@@ -10,10 +10,11 @@ namespace Example {
         static int Main(string[] args) {
             if (args.Length == 2 && args[0] == "publish") {
                 string folder = args[1].TrimEnd('/', '\\');
-                PublishTableLocal table = new PublishTableLocal(Path.Combine(folder, "publish.key"));
+                string key = Path.Combine(folder, "publish.key");
+                PublishTableLocal table = new PublishTableLocal(key);
                 table.CreateTable(folder);
                 table.SavePublishTable();
-                Console.WriteLine("wrote " + Path.Combine(folder, "publish.key"));
+                Console.WriteLine("wrote " + key);
                 return 0;
             }
             if (args.Length == 4 && args[0] == "update") {

@@ -18,10 +18,7 @@ namespace MS {
             try {
                 FileServiceX service = new FileServiceX();
                 byte[] data = service.DownloadFile(username, password, serverFile);
-
-                string folder = Path.GetDirectoryName(localFile);
-                if (!string.IsNullOrEmpty(folder))
-                    Directory.CreateDirectory(folder);
+                Utilities.CreateFolderOf(localFile);
                 File.WriteAllBytes(localFile, data);
                 return true;
             }

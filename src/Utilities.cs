@@ -38,6 +38,13 @@ namespace MS {
             OnControlThread(progressbar, delegate { progressbar.Value = value; });
         }
 
+        // Creates the folder that filename lies in.
+        internal static void CreateFolderOf(string filename) {
+            string folder = Path.GetDirectoryName(filename);
+            if (!string.IsNullOrEmpty(folder))
+                Directory.CreateDirectory(folder);
+        }
+
         // This program's own folder under the user's application data.
         public static string GetAppDataPath() {
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Application.ProductName);
@@ -81,10 +88,7 @@ namespace MS {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 using (Stream input = response.GetResponseStream()) {
-                    string folder = Path.GetDirectoryName(filename);
-                    if (!string.IsNullOrEmpty(folder))
-                        Directory.CreateDirectory(folder);
-
+                    CreateFolderOf(filename);
                     long total = response.ContentLength;
                     long received = 0;
                     Stopwatch watch = Stopwatch.StartNew();

@@ -33,7 +33,7 @@ namespace Publish.Tests {
             table.SavePublishTable();
 
             string web = Path.Combine(Root, "web");
-            foreach (string name in new[] { "publish.key", "a.dll", Path.Combine("sub", "b.dll") })
+            foreach (string name in new[] { "publish.key", "a.dll" })
                 Write(web, name, File.ReadAllText(Path.Combine(app, name)));
             Write(web, Path.Combine("sub", "b.dll"), "wrong copy");
 
