@@ -20,7 +20,7 @@ namespace MS
             InitializeComponent();
         }
 
-        private bool shown = false;// 显示完毕
+        private volatile bool shown = false;// 显示完毕
 
         // 标题
         private string Title
@@ -163,9 +163,10 @@ namespace MS
                 if (win != null && thread != null)
                 {
                     // 可能太快了把窗口关闭导致，导致窗口显示不出来,所以先确认一下
+                    // It stops waiting when the window's thread has ended without showing it.
                     while (true)
                     {
-                        if (win.shown == true) break;
+                        if (win.shown == true || !thread.IsAlive) break;
                     };
                     if (timer != null)
                     {

@@ -67,6 +67,15 @@ namespace Publish.Tests
             ProgressWin.StartProgress(null);
             Assert.True(ProgressWin.IsRunning);
             Assert.Equal(0, ProgressWin.GetProgress());
+
+            // A window thread that ends before the dialog shows keeps EndProgress waiting no longer.
+            Get<Thread>(null, "thread").Abort();
+            Thread end = new Thread(ProgressWin.EndProgress) { IsBackground = true };
+            end.Start();
+            bool ended = end.Join(5000);
+            // A fresh dialog, so that a failing run does not hang in Dispose's EndProgress.
+            ProgressWin.StartProgress(null);
+            Assert.True(ended);
         }
 
         [Fact]
