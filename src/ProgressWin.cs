@@ -94,7 +94,8 @@ namespace MS
 
         private void btnClose_Click(object sender, EventArgs e)
         {
-            ProgressWin.win.Close();
+            // Ends the run as the caller's EndProgress would, so IsRunning turns false.
+            EndProgress();
         }
 
         public static void StartProgress(UserControl parentControl, string title)
@@ -173,8 +174,10 @@ namespace MS
                         timer.Dispose();
                         timer = null;
                     }
-                    // Puts the sub-step share back to the whole bar for the next run.
+                    // Puts the sub-step back to the whole bar, from 0 to 100, for the next run.
                     subprogress = 100.0;
+                    subprogress0 = 0.0;
+                    max_subprecent = 100.0;
                     Abort();
                 }
 
@@ -363,6 +366,9 @@ namespace MS
         static System.Threading.Timer timer = null;// 计时器
         public static void EnableAutoProgress(double max)
         {
+            // Auto progress moves a running dialog; without one no timer is started.
+            if (win == null)
+                return;
             maxtime = max;
             current = 0;
             if (timer != null)
@@ -396,9 +402,9 @@ namespace MS
             try
             {
                 // The close is sent to the window's own thread. Thread.Abort then stops the
-                // message loop if it is still running.
+                // message loop if it is still running; on that thread itself the close ends it.
                 Utilities.InvokeCloseWindow(ProgressWin.win);
-                if (thread != null)
+                if (thread != null && thread != System.Threading.Thread.CurrentThread)
                 {
                     thread.Abort();
                 }
@@ -413,6 +419,12 @@ namespace MS
                 // StartProgress builds a fresh window.
                 thread = null;
                 ProgressWin.win = null;
+                // Auto progress belongs to the closed dialog and stops with it.
+                if (timer != null)
+                {
+                    timer.Dispose();
+                    timer = null;
+                }
             }
         }
 
