@@ -35,14 +35,16 @@ namespace Example {
             if (fetched) {
                 ProgressWin.SetProgress(30);
                 table.LoadPublishTable();
-                if (!table.Compare(version))
+                // A table that cannot be read whole has no code.
+                fetched = table.Code != null;
+                if (fetched && !table.Compare(version))
                     table.Download(version, bar, lbSpeed, lbFile);
                 ProgressWin.SetProgress(100);
             }
             ProgressWin.EndProgress();
 
             if (!fetched) {
-                Console.WriteLine("cannot fetch the publish table from " + url);
+                Console.WriteLine("cannot fetch or read the publish table from " + url);
                 return 1;
             }
             Console.WriteLine("code: " + table.Code);

@@ -66,6 +66,10 @@ namespace MS {
 
                 if (fs != null)
                     fs.Close();
+
+                // A table that cannot be read whole is not used: no pairs and no code.
+                pairs.Clear();
+                code = null;
             }
         }
 
@@ -226,12 +230,15 @@ namespace MS {
             }
             catch (Exception ex) {
                 Utilities.WriteLine(ex.ToString());
+                // No code, so SavePublishTable writes no table with files left out.
+                this.code = null;
             }
         }
 
         public void SavePublishTable() {
+            FileStream fs = null;
             try {
-                FileStream fs = new FileStream(filename, FileMode.Create);
+                fs = new FileStream(filename, FileMode.Create);
                 BinaryWriter wr = new BinaryWriter(fs);
 
                 wr.Write(code);
@@ -248,6 +255,8 @@ namespace MS {
             }
             catch (Exception ex) {
                 Utilities.WriteLine(ex.ToString());
+                if (fs != null)
+                    fs.Close();
             }
         }
     }
