@@ -169,11 +169,6 @@ namespace MS
                     {
                         if (win.shown == true || !thread.IsAlive) break;
                     };
-                    if (timer != null)
-                    {
-                        timer.Dispose();
-                        timer = null;
-                    }
                     // Puts the sub-step back to the whole bar, from 0 to 100, for the next run.
                     subprogress = 100.0;
                     subprogress0 = 0.0;
