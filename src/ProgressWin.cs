@@ -396,9 +396,13 @@ namespace MS
         {
             try
             {
-                // The close is sent to the window's own thread. Thread.Abort then stops the
+                // The close is sent to the window's own thread, while that thread lives: a window
+                // whose thread has ended takes no more calls. Thread.Abort then stops the
                 // message loop if it is still running; on that thread itself the close ends it.
-                Utilities.InvokeCloseWindow(ProgressWin.win);
+                if (thread == null || thread.IsAlive)
+                {
+                    Utilities.InvokeCloseWindow(ProgressWin.win);
+                }
                 if (thread != null && thread != System.Threading.Thread.CurrentThread)
                 {
                     thread.Abort();

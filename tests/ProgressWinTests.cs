@@ -20,6 +20,11 @@ namespace Publish.Tests
             return (T)type.GetField(name, flags).GetValue(owner);
         }
 
+        private static void Set(string name, object value)
+        {
+            typeof(ProgressWin).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        }
+
         private static ProgressWin Window
         {
             get { return Get<ProgressWin>(null, "win"); }
@@ -68,13 +73,21 @@ namespace Publish.Tests
             Assert.True(ProgressWin.IsRunning);
             Assert.Equal(0, ProgressWin.GetProgress());
 
-            // A window thread that ends before the dialog shows keeps EndProgress waiting no longer.
-            Get<Thread>(null, "thread").Abort();
+            ProgressWin.EndProgress();
+
+            // A window thread that made its window and ended before showing it keeps EndProgress waiting no longer.
+            ProgressWin failed = (ProgressWin)Activator.CreateInstance(typeof(ProgressWin), true);
+            Thread dead = new Thread(() => failed.Handle.ToString());
+            dead.Start();
+            dead.Join();
+            Set("win", failed);
+            Set("thread", dead);
             Thread end = new Thread(ProgressWin.EndProgress) { IsBackground = true };
             end.Start();
             bool ended = end.Join(5000);
-            // A fresh dialog, so that a failing run does not hang in Dispose's EndProgress.
-            ProgressWin.StartProgress(null);
+            // Cleared, so that a failing run does not hang in Dispose's EndProgress.
+            Set("win", null);
+            Set("thread", null);
             Assert.True(ended);
         }
 
