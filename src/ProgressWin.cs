@@ -9,7 +9,7 @@ namespace MS
         // 单例
         static double progress = 0.0;// 全局进度
         static double subprogress = 100.0;// 子进度
-        static double max_subprecent = 100.0;//最大子进度
+        static double max_subpercent = 100.0;//最大子进度
         static double subprogress0 = 0.0;// 起点
         static ProgressWin win = null;
         static System.Threading.Thread thread = null;
@@ -172,7 +172,7 @@ namespace MS
                     // Puts the sub-step back to the whole bar, from 0 to 100, for the next run.
                     subprogress = 100.0;
                     subprogress0 = 0.0;
-                    max_subprecent = 100.0;
+                    max_subpercent = 100.0;
                     Abort();
                 }
 
@@ -289,9 +289,9 @@ namespace MS
                     // 30 gives start 40 and ceiling 70.
                     subprogress = value;
                     subprogress0 = progress;
-                    max_subprecent = progress + subprogress;
-                    if (max_subprecent > 100)
-                        max_subprecent = 100;
+                    max_subpercent = progress + subprogress;
+                    if (max_subpercent > 100)
+                        max_subpercent = 100;
                 }
                 catch (System.Exception e1)
                 {
@@ -312,7 +312,7 @@ namespace MS
                     }
                     // 当前进度
                     progress = subprogress0 + value * subprogress / 100;
-                    progress = progress > max_subprecent ? max_subprecent : progress;
+                    progress = progress > max_subpercent ? max_subpercent : progress;
                     progress = progress < 0 ? 0 : progress;
                     win.InvokeSetValue(progress);
 
@@ -337,9 +337,9 @@ namespace MS
                     }
                     // 当前进度
                     progress = progress + inc * subprogress / 100;
-                    if (progress > max_subprecent)
+                    if (progress > max_subpercent)
                     {
-                        progress = max_subprecent;
+                        progress = max_subpercent;
                     }
                     progress = progress < 0 ? 0 : progress;
                     win.InvokeSetValue(progress);
