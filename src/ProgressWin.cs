@@ -252,12 +252,10 @@ namespace MS
                         ResetLocation();
                     }
                     double value = progress + inc;
-                    // The clamped total is stored back in inc, so from here on inc holds the new
-                    // progress and not the step.
-                    inc = value > 100 ? 100 : value;
-                    inc = inc < 0 ? 0 : inc;
-                    progress = inc;
-                    win.InvokeSetValue(inc);
+                    value = value > 100 ? 100 : value;
+                    value = value < 0 ? 0 : value;
+                    progress = value;
+                    win.InvokeSetValue(value);
 
                     // 前置窗口
                     Utilities.InvokeSetTopMost(ProgressWin.win, true);
