@@ -158,18 +158,17 @@ namespace MS {
 
                 if (bdownload) {
                     try {
-                        string destfilename = this.path + p.filename;
+                        string serverfilename = this.path + p.filename;
 
                         string srcfilename = URLPath + "/" + p.filename.Substring(1);
-                        string tmpfilename = path + @"\" + version + @"\" + p.filename;
                         Utilities.InvokeSetText(lbFile, p.filename + verinfo);
                         Application.DoEvents();
-                        Utilities.DownloadFile(srcfilename, tmpfilename, progressbar, lbSpeed);
+                        Utilities.DownloadFile(srcfilename, filename, progressbar, lbSpeed);
 
                         string code = Utilities.GetFileHash(filename);
                         if (p.filecode != code) {
                             string s = "";
-                            httpx.DownloadThread(tmpfilename, destfilename, ref s);
+                            httpx.DownloadThread(filename, serverfilename, ref s);
                         }
                     }
                     catch (Exception ex) {
