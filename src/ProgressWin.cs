@@ -448,7 +448,7 @@ namespace MS
             {              
                 Rectangle rect = Screen.PrimaryScreen.WorkingArea;//（width, height）为可用的屏幕工作区域，即除去   
                 int width = rect.Width;
-                int height = Screen.PrimaryScreen.WorkingArea.Height;
+                int height = rect.Height;
                 // Centres the window in the primary screen's working area, which leaves out the
                 // taskbar.
                 int x = ((width - win.Width) / 2);
